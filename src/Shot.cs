@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace RagdollMod
+{
+    /// <summary>
+    /// Holds one hit's outcome, point, direction and the target's bone map.
+    /// </summary>
+    internal sealed class Shot
+    {
+        public bool Lethal;
+        public Vector3 Point, Dir;
+        public BoneMap Map;
+    }
+}
