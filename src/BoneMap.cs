@@ -5,6 +5,11 @@ using UnityEngine;
 namespace RagdollMod
 {
     /// <summary>
+    /// The part a joint plays in the death posture: thigh joints are Hip, calf joints Knee.
+    /// </summary>
+    internal enum Role { Other, Hip, Knee }
+
+    /// <summary>
     /// Maps an NPC's rigidbodies to body parts by matching substrings of their lowercase names. In
     /// every two-element array, index 0 is left and index 1 is right.
     /// </summary>

@@ -8,11 +8,9 @@ using Il2CppSLZ.Marrow.PuppetMasta;
 
 namespace RagdollMod
 {
-    internal sealed class Shot
+    internal sealed partial class Shot
     {
-        public bool Lethal;
         public AIBrain Brain;
-        public Vector3 Point, Dir;
     }
 
     [HarmonyPatch(typeof(MuscleCollisionBroadcaster), nameof(MuscleCollisionBroadcaster.ReceiveAttack))]
