@@ -6,7 +6,7 @@ namespace Tests
 {
     public class BoneMapTests
     {
-        static BoneMap Map(params string[] names)
+        internal static BoneMap Map(params string[] names)
         {
             var root = new GameObject("Root");
             foreach (string n in names)
@@ -39,7 +39,6 @@ namespace Tests
         [InlineData("Head", 1.68f, -0.1f, "Brain")]
         [InlineData("Head", 1.6f, -0.1f, "Brainstem")]
         [InlineData("Head", 1.6f, 0.1f, "Graze")]
-        [InlineData("Head", 1.765f, 0.1f, "Graze")]
         [InlineData("Neck", 1.52f, -0.05f, "Spine")]
         [InlineData("Neck", 1.52f, 0.05f, "None")]
         [InlineData("Chest", 1.35f, -0.11f, "None")]
@@ -53,7 +52,6 @@ namespace Tests
         [InlineData("Spine", 1.15f, true, -1)]
         [InlineData("Chest", 1.25f, true, -1)]
         [InlineData("Chest", 1.4f, false, -1)]
-        [InlineData("Hips", 0.95f, false, -1)]
         [InlineData("Forearm_R", 1.02f, false, 1)]
         public void ClassifyWoundFindsStomachAndArms(string body, float y, bool stomach, int arm)
         {

@@ -52,6 +52,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheMassSplitCoversOnlyTheSegmentsFound()
+        {
+            new Host();
+            BoneMap m = BoneMapTests.Map("Head", "Chest", "Hips");
+            var run = Death.Run(m, new Shot());
+            while (run.MoveNext()) { }
+            Assert.Equal(80f, m.Head.mass + m.Chest.mass + m.Hips.mass, 3);
+            Assert.Equal(80f * 0.081f / 0.439f, m.Head.mass, 3);
+        }
+
+        [Fact]
         public void WithLimpOffThePostureHoldsUntilSixtySeconds()
         {
             Host h = Killed();

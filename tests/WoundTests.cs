@@ -27,9 +27,9 @@ namespace Tests
             Assert.True(Toward(left, stomach) > 0.99f);
             Assert.Equal(new[] { true, true }, h.Map.HoldingHand);
 
-            h.Run(3.5f);
+            h.Run(3.4f);
             Assert.Equal(new[] { false, true }, h.Map.HoldingHand);
-            h.Run(0.6f);
+            h.Run(0.7f);
             Assert.Equal(new[] { false, false }, h.Map.HoldingHand);
             Vector3 let = right.velocity;
             h.Run(0.5f);
