@@ -1,4 +1,5 @@
 using MelonLoader;
+using UnityEngine;
 using Il2CppSLZ.Marrow.AI;
 using System.Collections.Generic;
 
@@ -13,6 +14,17 @@ namespace RagdollMod
         static BoneMap last;
 
         public static void Clear() { cache.Clear(); last = null; }
+
+        /// <summary>
+        /// The AIBrain above a hit part. Falls back to a search from the hierarchy root when the
+        /// part is not beneath its AIBrain.
+        /// </summary>
+        public static AIBrain Of(Component part)
+        {
+            var brain = part.GetComponentInParent<AIBrain>();
+            if (brain == null) brain = part.transform.root.GetComponentInChildren<AIBrain>(true);
+            return brain;
+        }
 
         public static BoneMap Get(AIBrain b)
         {

@@ -28,10 +28,7 @@ namespace RagdollMod
                 if (!Cfg.Enabled.Value || !Cfg.HeadPrecision.Value) return;
                 if (attack == null || attack.collider == null || attack.damage <= 0) return;
 
-                var brain = __instance.GetComponentInParent<AIBrain>();
-                // Falls back to a search from the hierarchy root when the broadcaster is not
-                // beneath its AIBrain.
-                if (brain == null) brain = __instance.transform.root.GetComponentInChildren<AIBrain>(true);
+                var brain = Brains.Of(__instance);
                 if (brain == null) return;
                 if (brain.isDead) return;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
-using Il2CppSLZ.Marrow.AI;
 using Il2CppSLZ.Marrow.Combat;
 using Il2CppSLZ.Marrow.PuppetMasta;
 
@@ -22,8 +21,7 @@ namespace RagdollMod
                 if (!Cfg.Enabled.Value || !Cfg.WoundGrab.Value) return;
                 if (attack == null || attack.collider == null || attack.damage < Cfg.WoundMinDamage.Value) return;
 
-                var brain = __instance.GetComponentInParent<AIBrain>();
-                if (brain == null) brain = __instance.transform.root.GetComponentInChildren<AIBrain>(true);
+                var brain = Brains.Of(__instance);
                 if (brain == null || brain.isDead) return;
 
                 var map = Brains.Get(brain);
