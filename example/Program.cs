@@ -5,7 +5,6 @@ using System.Linq;
 using BoneLib.BoneMenu;
 using HarmonyLib;
 using Il2CppSLZ.Marrow.Combat;
-using Il2CppSLZ.Marrow.PuppetMasta;
 using MelonLoader;
 using RagdollMod;
 using StandIn;
@@ -31,13 +30,7 @@ Page debug = (Page)((Page)Page.Root.Elements.First(e => e.ElementName == "Realis
 
 void Shoot(string where, string bodyName, Vector3 origin, float damage)
 {
-    Rigidbody body = npc.Body(bodyName);
-    var attack = new Attack
-    {
-        damage = damage, collider = body.GetComponent<Collider>(), origin = origin,
-        direction = (body.position - origin).normalized,
-    };
-    body.GetComponent<MuscleCollisionBroadcaster>().ReceiveAttack(attack);
+    Attack attack = npc.Shoot(bodyName, origin, damage);
     Console.WriteLine($"Shot to the {where}: damage {damage} -> {attack.damage}, health {npc.Brain.health}, " +
         (npc.Brain.isDead ? "dead" : "alive"));
 }

@@ -2,6 +2,7 @@
 // human 1.8 m tall, facing +z with +x on its right, under a root that holds its AIBrain.
 using System.Linq;
 using Il2CppSLZ.Marrow.AI;
+using Il2CppSLZ.Marrow.Combat;
 using Il2CppSLZ.Marrow.PuppetMasta;
 using UnityEngine;
 
@@ -14,6 +15,19 @@ namespace StandIn
         /// <summary>The body of that name, such as "Head" or "Hand_L".</summary>
         public Rigidbody Body(string name)
             => Brain.GetComponentsInChildren<Rigidbody>().First(rb => rb.name == name);
+
+        /// <summary>A shot from origin at the body of that name, as the game deals it.</summary>
+        public Attack Shoot(string body, Vector3 origin, float damage)
+        {
+            Rigidbody rb = Body(body);
+            var attack = new Attack
+            {
+                damage = damage, collider = rb.GetComponent<Collider>(), origin = origin,
+                direction = (rb.position - origin).normalized,
+            };
+            rb.GetComponent<MuscleCollisionBroadcaster>().ReceiveAttack(attack);
+            return attack;
+        }
 
         public static StandInNpc Spawn()
         {

@@ -4,7 +4,6 @@ using System.Linq;
 using BoneLib.BoneMenu;
 using HarmonyLib;
 using Il2CppSLZ.Marrow.Combat;
-using Il2CppSLZ.Marrow.PuppetMasta;
 using MelonLoader;
 using RagdollMod;
 using StandIn;
@@ -46,17 +45,7 @@ namespace Tests
 
         /// <summary>A shot from origin; with no origin, from 1 m in front of the body.</summary>
         public Attack Shoot(string body, float damage, Vector3? origin = null)
-        {
-            Rigidbody rb = Body(body);
-            Vector3 from = origin ?? rb.position + new Vector3(0f, 0f, 1f);
-            var attack = new Attack
-            {
-                damage = damage, collider = rb.GetComponent<Collider>(), origin = from,
-                direction = (rb.position - from).normalized,
-            };
-            rb.GetComponent<MuscleCollisionBroadcaster>().ReceiveAttack(attack);
-            return attack;
-        }
+            => Npc.Shoot(body, origin ?? Body(body).position + new Vector3(0f, 0f, 1f), damage);
 
         public void Run(float seconds)
         {
