@@ -20,7 +20,7 @@ namespace RagdollMod
         /// Every entry lands in category c, so Init must create c before the first call.
         /// </summary>
         private static MelonPreferences_Entry<T> E<T>(string id, T def, string desc)
-            => c.CreateEntry<T>(id, def, desc, null, false, false, null, null);
+            => c.CreateEntry(id, def, desc);
 
         public static void Init()
         {

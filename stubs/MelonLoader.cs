@@ -85,8 +85,7 @@ namespace MelonLoader
         public string Identifier { get; }
 
         /// <summary>The entry starts at its saved value where the file has one, else at default_value.</summary>
-        public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name,
-            string description, bool is_hidden, bool dont_save_default, object validator, string oldIdentifier)
+        public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name)
         {
             var entry = new MelonPreferences_Entry<T> { Identifier = identifier, Value = default_value };
             if (saved.TryGetValue(identifier, out string text))
